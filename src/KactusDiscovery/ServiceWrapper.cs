@@ -1,0 +1,27 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    // Abre el canal WCF del contrato T en net.tcp://{servidor}:{puerto}/{T sin su I inicial}.
+    public class ServiceWrapper<T>
+    {
+        private T g_channel;
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            string _servicio = typeof(T).Name;
+            if (_servicio.StartsWith("I"))
+            {
+                _servicio = _servicio.Substring(1);
+            }
+            EndpointAddress _direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + _servicio);
+            ChannelFactory<T> _factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), _direccion);
+            g_channel = _factory.CreateChannel();
+        }
+
+        public T Channel
+        {
+            get { return g_channel; }
+        }
+    }
+}
