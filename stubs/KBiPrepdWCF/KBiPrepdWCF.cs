@@ -75,8 +75,8 @@ namespace KBiPrepdWCF
             lock (g_proveedores)
             {
                 List<byte[]> _registros = BuscarProveedor(ProviderName, false).Registros;
-                IEnumerable<byte[]> _leidos = Count < 0 ? _registros : _registros.Take(Count);
-                RecsOut = _leidos.Count();
+                List<byte[]> _leidos = Count < 0 ? _registros : _registros.Take(Count).ToList();
+                RecsOut = _leidos.Count;
                 return _leidos.SelectMany(_r => _r).ToArray();
             }
         }
