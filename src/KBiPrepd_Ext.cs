@@ -1,5 +1,4 @@
 using System;
-using System.ServiceModel.PeerResolvers;
 using System.Runtime.InteropServices;
 using KBiPrepdBD.ServiceReference;
 using System.ServiceModel;
