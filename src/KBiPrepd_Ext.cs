@@ -10,7 +10,7 @@ namespace KBiPrepdBD
     [Guid("C6360BBA-3431-4659-BCED-71958E8D7BBE")]
     public interface IKBiPrepd
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -34,8 +34,8 @@ namespace KBiPrepdBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KBiPrepd()
@@ -44,18 +44,18 @@ namespace KBiPrepdBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw (new COMException(g_Txterror));
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            ServiceWrapper<IKBiPrepdWCF> factory = new ServiceWrapper<IKBiPrepdWCF>(valueA, valueB);
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            ServiceWrapper<IKBiPrepdWCF> factory = new ServiceWrapper<IKBiPrepdWCF>(pStServidor, pStPuerto);
             com = factory.Channel;
         }
 

@@ -7,14 +7,14 @@ namespace KactusDiscovery
     {
         private T g_channel;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
             string _servicio = typeof(T).Name;
             if (_servicio.StartsWith("I"))
             {
                 _servicio = _servicio.Substring(1);
             }
-            EndpointAddress _direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + _servicio);
+            EndpointAddress _direccion = new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/" + _servicio);
             ChannelFactory<T> _factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), _direccion);
             g_channel = _factory.CreateChannel();
         }
