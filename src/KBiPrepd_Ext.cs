@@ -55,8 +55,7 @@ namespace KBiPrepdBD
         {
             g_servidor = pStServidor;
             g_puerto = pStPuerto;
-            ServiceWrapper<IKBiPrepdWCF> factory = new ServiceWrapper<IKBiPrepdWCF>(pStServidor, pStPuerto);
-            com = factory.Channel;
+            com = new ServiceWrapper<IKBiPrepdWCF>(pStServidor, pStPuerto).Channel;
         }
 
         #region Midas.IAppServer Members
@@ -277,9 +276,8 @@ namespace KBiPrepdBD
             {
                 g_data_in = p_data_in;
 
-                object[] _data_in = (object[])p_data_in;
                 object[] _data_out;
-                int _ret = com.ProgramLogin(_data_in, out _data_out, out p_txtError);
+                int _ret = com.ProgramLogin((object[])p_data_in, out _data_out, out p_txtError);
                 p_data_out = _data_out;
                 return _ret;
             }
@@ -400,9 +398,8 @@ namespace KBiPrepdBD
             try
             {
                
-                object[] _listaI = (object[])pArrPrograma;
                 object[] _lstout;
-                com.BuscarPathProgramaArreglo(_listaI,pStParams,pStTipUsua,pStCodUsua,out _lstout);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma,pStParams,pStTipUsua,pStCodUsua,out _lstout);
              
                 pDataOUT = _lstout;
 
@@ -430,9 +427,7 @@ namespace KBiPrepdBD
             try
             {
 
-                object[] _lstI = (object[])pDataIN;
-                int _ret = com.GenerarRMT(_lstI);
-                return _ret;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException _e)
             {
@@ -457,8 +452,7 @@ namespace KBiPrepdBD
 
             try
             {
-                object[] _data_in = (object[])pDataIN;
-                com.AsignaEmpresa(_data_in);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException _e)
             {
@@ -485,13 +479,11 @@ namespace KBiPrepdBD
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
 
-            object[] _data_in;
             int _ret;
             object[] _data_out;
             try
             {
-                _data_in = (object[])pDataIN;
-                _ret = com.EjecutarSQL(_data_in, out  _data_out, out pStError);
+                _ret = com.EjecutarSQL((object[])pDataIN, out  _data_out, out pStError);
                 pDataOUT = _data_out;
                 return _ret;
             }
@@ -502,16 +494,14 @@ namespace KBiPrepdBD
             catch (CommunicationException)
             {
                 InicializaServer(); //Inicializa el appserver si se cayó el anterior en el loging
-                _data_in = (object[])pDataIN;
-                _ret = com.EjecutarSQL(_data_in, out _data_out, out pStError);
+                _ret = com.EjecutarSQL((object[])pDataIN, out _data_out, out pStError);
                 pDataOUT = _data_out;
                 return _ret;
             }
             catch (TimeoutException)
             {
                 InicializaServer(); //Inicializa el appserver si se cayó el anterior en el loging
-                _data_in = (object[])pDataIN;
-                _ret = com.EjecutarSQL(_data_in, out _data_out, out pStError);
+                _ret = com.EjecutarSQL((object[])pDataIN, out _data_out, out pStError);
                 pDataOUT = _data_out;
                 return _ret;
             }
